@@ -13,7 +13,9 @@ namespace KGnPaitmBD.Tests
 {
     /// <summary>
     /// Starts the stand-in application server on a free port of this machine, with an idle time
-    /// of two seconds.
+    /// of two seconds. Each test gets its own: Mono's net.tcp listener loses a connection that
+    /// arrives while another session of the same host is being closed, and that client then
+    /// waits for ever.
     /// </summary>
     public class Servidor : IDisposable
     {
@@ -35,13 +37,19 @@ namespace KGnPaitmBD.Tests
         }
     }
 
-    public class KGnPaitmTests : IClassFixture<Servidor>
+    public class KGnPaitmTests : IDisposable
     {
+        private readonly Servidor servidor = new Servidor();
         private readonly string puerto;
 
-        public KGnPaitmTests(Servidor servidor)
+        public KGnPaitmTests()
         {
             puerto = servidor.Puerto;
+        }
+
+        public void Dispose()
+        {
+            servidor.Dispose();
         }
 
         private KGnPaitm Conectar(string usuario = "ana")
