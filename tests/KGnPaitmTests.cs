@@ -40,12 +40,6 @@ namespace KGnPaitmBD.Tests
     public class KGnPaitmTests : IDisposable
     {
         private readonly Servidor servidor = new Servidor();
-        private readonly string puerto;
-
-        public KGnPaitmTests()
-        {
-            puerto = servidor.Puerto;
-        }
 
         public void Dispose()
         {
@@ -55,7 +49,7 @@ namespace KGnPaitmBD.Tests
         private KGnPaitm Conectar(string usuario = "ana")
         {
             KGnPaitm kg = new KGnPaitm();
-            kg.Set_Appserver("localhost", puerto);
+            kg.Set_Appserver("localhost", servidor.Puerto);
             object salida;
             string error;
             Assert.Equal(0, kg.ProgramLogin(new object[] { usuario, "clave" }, out salida, out error));
@@ -93,7 +87,7 @@ namespace KGnPaitmBD.Tests
         public void Conecta_rechaza_o_acepta_el_login_y_cierra_el_canal()
         {
             KGnPaitm kg = new KGnPaitm();
-            kg.Set_Appserver("localhost", puerto);
+            kg.Set_Appserver("localhost", servidor.Puerto);
             object salida;
             string error;
             Assert.Equal(1, kg.ProgramLogin(new object[] { "ana", "" }, out salida, out error));
