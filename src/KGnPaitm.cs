@@ -66,8 +66,12 @@ namespace KGnPaitmBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one. Every reconnect goes through
-            // this line.
+            // The previous channel is aborted, so a reconnect or a second call leaves no session
+            // open behind it.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<IKGnPaitmWCF>(valueA, valueB).Channel;
         }
         #endregion COM
@@ -184,9 +188,8 @@ namespace KGnPaitmBD
             {
                 object obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,
                                                CommandText, ref ps, ref OwnerData);
-                // Params is cleared after the call, so values the service returns through ps never
-                // reach the caller.
-                Params = "";
+                // Values the service returns through ps reach the caller in Params.
+                Params = ps;
                 return obj;
             }
             catch (FaultException ex)
@@ -198,7 +201,7 @@ namespace KGnPaitmBD
                 InicializaServer();
                 object obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,
                                                CommandText, ref ps, ref OwnerData);
-                Params = "";
+                Params = ps;
                 return obj;
             }
             catch (TimeoutException)
@@ -206,7 +209,7 @@ namespace KGnPaitmBD
                 InicializaServer();
                 object obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,
                                                CommandText, ref ps, ref OwnerData);
-                Params = "";
+                Params = ps;
                 return obj;
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -77,9 +78,10 @@ namespace KGnPaitmBD.Tests
         {
             object dueño = null;
             int leidos;
+            object enviado = parametros;
             string[] filas = Filas(kg.AS_GetRecords(proveedor, cuantos, out leidos, 0, null, ref parametros, ref dueño));
             Assert.Equal(filas.Length, leidos);
-            Assert.Equal("", parametros);
+            Assert.Equal(new[] { enviado is DBNull ? "" : enviado }, parametros);
             return filas;
         }
 
@@ -94,6 +96,9 @@ namespace KGnPaitmBD.Tests
             Assert.Equal("Usuario o clave vacíos", error);
             Assert.Equal(0, kg.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
             Assert.Equal(new object[] { "ana" }, salida);
+            IClientChannel anterior = (IClientChannel)typeof(KGnPaitm).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kg);
+            kg.Set_Appserver("localhost", servidor.Puerto);
+            Assert.Equal(CommunicationState.Closed, anterior.State);
             kg.Dispose();
             Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => kg.BuscarFechaServidor()).Message);
         }
