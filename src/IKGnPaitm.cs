@@ -16,7 +16,7 @@ namespace KGnPaitmBD
         /// This must be called before any other member, because it creates the channel that every
         /// other call uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -32,8 +32,8 @@ namespace KGnPaitmBD
         /// Endpoint values kept from the last Set_Appserver call so InicializaServer can rebuild
         /// the channel without the caller.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         /// <summary>
         /// User-facing text appended to the exception type name when a session timeout is reported
         /// instead of retried.
@@ -51,7 +51,7 @@ namespace KGnPaitmBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // ProgramLogin stores g_data_in again, which is the same value it already holds. A
             // transport failure during this call returns 0, so it does not throw here and the
             // retry that follows is what fails.
@@ -62,17 +62,17 @@ namespace KGnPaitmBD
         }
 
         #region COM
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             // The previous channel is aborted, so a reconnect or a second call leaves no session
             // open behind it.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new KactusDiscovery.ServiceWrapper<IKGnPaitmWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKGnPaitmWCF>(servidor, puerto).Channel;
         }
         #endregion COM
 

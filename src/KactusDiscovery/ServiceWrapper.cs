@@ -4,16 +4,16 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Opens a session channel of the contract T to the application server. The contract is
-    /// served at net.tcp://valueA:valueB/ followed by its name without the leading I.
+    /// served at net.tcp://servidor:puerto/ followed by its name without the leading I.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
         /// <summary>
-        /// valueA is the application server's host name, valueB its port.
+        /// servidor is the application server's host name, puerto its port.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             string nombre = typeof(T).Name;
             if (nombre.StartsWith("I"))
@@ -21,7 +21,7 @@ namespace KactusDiscovery
                 nombre = nombre.Substring(1);
             }
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + nombre));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + nombre));
             Channel = factory.CreateChannel();
         }
     }
