@@ -375,9 +375,9 @@ namespace KGnPaitmBD
             {
                 g_data_in = p_data_in;
                 object[] dIn = (object[])p_data_in;
-                object[] pDataOut;
-                int x = com.ProgramLogin(dIn, out pDataOut, out p_txtError);
-                p_data_out = pDataOut;
+                object[] dOut;
+                int x = com.ProgramLogin(dIn, out dOut, out p_txtError);
+                p_data_out = dOut;
                 return x;
             }
             catch (FaultException ex)
@@ -421,9 +421,9 @@ namespace KGnPaitmBD
             }
             try
             {
-                object[] pDataOut;
-                int x = com.Generic(dIn, out pDataOut);
-                pDataOUT = pDataOut;
+                object[] dOut;
+                int x = com.Generic(dIn, out dOut);
+                pDataOUT = dOut;
                 return x;
             }
             catch (FaultException ex)
@@ -503,10 +503,10 @@ namespace KGnPaitmBD
             try
             {
                 object[] dIn = (object[])pArrPrograma;
-                object[] pDataOut;
+                object[] dOut;
                 com.BuscarPathProgramaArreglo(dIn, pStParams, pStTipUsua, pStCodUsua,
-                                              out pDataOut);
-                pDataOUT = pDataOut;
+                                              out dOut);
+                pDataOUT = dOut;
             }
             catch (FaultException ex)
             {
@@ -531,8 +531,7 @@ namespace KGnPaitmBD
             try
             {
                 object[] dIn = (object[])pDataIN;
-                int x = com.GenerarRMT(dIn);
-                return x;
+                return com.GenerarRMT(dIn);
             }
             catch (FaultException ex)
             {
@@ -587,9 +586,9 @@ namespace KGnPaitmBD
             try
             {
                 object[] dIn = (object[])pDataIN;
-                object[] pDataOut;
-                int x = com.EjecutarSQL(dIn, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
+                object[] dOut;
+                int x = com.EjecutarSQL(dIn, out dOut, out pStError);
+                pDataOUT = dOut;
                 return x;
             }
             catch (FaultException ex)
@@ -599,19 +598,19 @@ namespace KGnPaitmBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pDataOut;
+                object[] dOut;
                 object[] dIn = (object[])pDataIN;
-                int x = com.EjecutarSQL(dIn, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
+                int x = com.EjecutarSQL(dIn, out dOut, out pStError);
+                pDataOUT = dOut;
                 return x;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pDataOut;
+                object[] dOut;
                 object[] dIn = (object[])pDataIN;
-                int x = com.EjecutarSQL(dIn, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
+                int x = com.EjecutarSQL(dIn, out dOut, out pStError);
+                pDataOUT = dOut;
                 return x;
             }
             catch (Exception ex)
