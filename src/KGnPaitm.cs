@@ -173,9 +173,7 @@ namespace KGnPaitmBD
                 Params = "";
             }
             object[] ps;
-            // The !(Params is DBNull) test can never be false here, because DBNull has already
-            // been replaced.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 ps = (object[])Params;
             }
